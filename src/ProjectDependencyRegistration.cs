@@ -2,7 +2,7 @@
  * Registers this import's services with StructureMap: a singleton log message builder in the
  * global container, and in the module container the configuration manager, a remote connection
  * built from the outbound settings, and the default mapper, writer, change resolver, list value
- * manager, model configuration and loader. Both methods are virtual, so a project can override or
+ * manager, model configuration and loader, and the logging adapter as the extension log. Both methods are virtual, so a project can override or
  * extend the registrations.
  */
 using System;
@@ -14,7 +14,6 @@ using Prinerio.Storefront.Connector.InriverPmc.Import.Configuration;
 using Prinerio.Storefront.Connector.InriverPmc.Import.Mapping;
 using Prinerio.Storefront.Connector.InriverPmc.Import.Naming;
 using inRiver.Remoting;
-using inRiver.Remoting.Cache;
 using inRiver.Remoting.Extension;
 using StructureMap;
 
@@ -48,6 +47,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import
             context.ConfigurationExpression.For<ICvlManager>().Use<CvlManager>();
             context.ConfigurationExpression.For<IPmcConfiguration>().Use<PmcConfiguration>();
             context.ConfigurationExpression.For<IEntityLoader>().Use<EntityLoader>();
+            context.ConfigurationExpression.For<IExtensionLog>().Use<InRiverLoggingAdapter>();
 
             // All three code resolver interfaces resolve to the same type; a project replaces them
             // by overriding this method.

@@ -130,6 +130,49 @@ where TResource : BaseResource, new()
 				.Where(x => x != null);
 		}
 
+		/// <summary>
+		/// Plans the entry's media against the resources its entity already links to, matched by
+		/// file name: a listed file updates the linked resource or adds a new one, and a linked
+		/// resource whose file is no longer listed is removed with its link. Null when no entity
+		/// has the entry's code.
+		/// </summary>
+		private TransformedItem<TEntryMediaDto, ResourceEntryToSave<TEntity, TResource>> TransformResource(TEntryMediaDto entryMediaDto, IDictionary<int, TResource> existingResources, IDictionary<string, TEntity> existingEntities)
+		{
+			var code = ResolveCode(entryMediaDto);
+			var entity = existingEntities.GetValueOrDefault(code);
+			if (entity == null)
+			{
+				_log.Warn($"No {EntityType.Id} with code {code} was found, its media are skipped");
+				return null;
+			}
+
+			var linkedResources = entity.GetEntity().OutboundLinks
+				.Where(x => x.LinkType.Id == EntityToResourceLinkType.Id)
+				.Select(x => new ResourceAndLink<TResource>(existingResources[x.Target.Id], x))
+				.ToList();
+
+			var mediaToAdd = new List<ResourceAndFile<TResource>>();
+			var mediaToUpdate = new List<ResourceAndFile<TResource>>();
+			foreach (var mediaDto in entryMediaDto.Media)
+			{
+				var linkedResource = linkedResources.FirstOrDefault(x => x.Resource.Filename == Path.GetFileName(mediaDto.Url))?.Resource;
+				var resourceAndFile = TryTransformResource(mediaDto, linkedResource);
+				if (resourceAndFile == null)
+				{
+					continue;
+				}
+
+				(linkedResource != null ? mediaToUpdate : mediaToAdd).Add(resourceAndFile);
+			}
+
+			var fileNames = entryMediaDto.Media.Select(x => Path.GetFileName(x.Url)).ToList();
+			var mediaToRemove = linkedResources.Where(x => !fileNames.Contains(x.Resource.Filename)).ToList();
+
+			_log.Info(_logMessageBuilder.Transform(entity, code));
+
+			return TransformedItem.Create(entryMediaDto, new ResourceEntryToSave<TEntity, TResource>(entity, mediaToAdd, mediaToUpdate, mediaToRemove));
+		}
+
 		private ResourceAndFile<TResource> TryTransformResource(IMediaDto mediaDto, TResource existingResource)
 		{
 			// Path.GetFileName yields null only for a null URL, which ends processing of this

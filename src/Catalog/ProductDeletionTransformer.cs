@@ -125,6 +125,32 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
         }
 
         /// <summary>
+        /// Null when no product has the record's code; otherwise the product with the items its
+        /// product-item links point at.
+        /// </summary>
+        private TransformedItem<TProductDeletionDto, ProductWithItems<TProduct, TItem>> Transform(
+            TProductDeletionDto productDeletion,
+            IDictionary<string, Entity> existingProducts,
+            IDictionary<int, Entity> existingItems)
+        {
+            var productCode = _productCodeResolver.ResolveCode(productDeletion.RecordId);
+            if (!existingProducts.TryGetValue(productCode, out var productEntity))
+            {
+                return null;
+            }
+
+            var product = _entityMapper.Map<TProduct>(productEntity, _currentLanguage);
+            _log.Info(_logMessageBuilder.Transform(product, productCode));
+
+            var items = productEntity.OutboundLinks
+                .Where(FindRequestedLinks)
+                .Select(link => _entityMapper.Map<TItem>(existingItems[link.Target.Id], _currentLanguage))
+                .ToList();
+
+            return TransformedItem.Create(productDeletion, new ProductWithItems<TProduct, TItem>(product, items));
+        }
+
+        /// <summary>
         /// Applies the same test as the filter in TransformChunk: true when the link is of the
         /// configured product-item type.
         /// </summary>

@@ -66,5 +66,10 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
         protected override EntityType EntityType => _pmcConfiguration.ProductKitEntityType;
 
         protected override LinkType EntityToResourceLinkType => _pmcConfiguration.ProductKitResourceLinkType;
+
+        protected override string ResolveCode(TEntryMediaDto entryMediaDto)
+        {
+            return _productKitCodeResolver.Resolve(entryMediaDto.ProductCode);
+        }
     }
 }

@@ -282,9 +282,29 @@ public partial class ProductKitTransformer<TProductKitDto, TProductKit> : ITrans
             return linkEntity;
         }
 
+        /// <summary>
+        /// Reuses the existing kit of the resolved code or creates one, and fills its links from
+        /// the kit's groups, matched against that kit's existing links (none for a new kit).
+        /// </summary>
+        private TransformedItem<TProductKitDto, TProductKit> TransformProductKit(TProductKitDto productKit,
+            IDictionary<string, Entity> existingProductKits, IDictionary<string, Entity> existingProducts,
+            IDictionary<string, Entity> existingItems, IDictionary<string, IReadOnlyCollection<Link>> existingLinksByProductKit)
+        {
+            var code = _productKitCodeResolver.ResolveCode(productKit);
+            var entity = existingProductKits.GetValueOrDefault(code) ?? CreateProductKitEntity(code);
+            var mappedProductKit = _entityMapper.Map<TProductKit>(entity, _currentLanguage);
+
+            ProcessKitGroups(mappedProductKit, productKit.ProductKitGroups, existingProducts, existingItems,
+                existingLinksByProductKit.GetValueOrDefault(code) ?? Array.Empty<Link>());
+
+            return TransformedItem.Create(productKit, mappedProductKit);
+        }
+
         private Entity CreateProductKitEntity(string code)
         {
-            return Entity.CreateEntity(_pmcConfiguration.ProductKitEntityType);
+            var entity = Entity.CreateEntity(_pmcConfiguration.ProductKitEntityType);
+            entity.GetField(_productKitUniqueFieldName).Data = code;
+            return entity;
         }
     }
     }

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Catalog;
-using Prinerio.Storefront.Connector.Configuration;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.InriverPmc.Import.Configuration;
 using inRiver.Remoting;

@@ -20,7 +20,6 @@ using System.Globalization;
 using System.Linq;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Common.Catalog;
-using Prinerio.Storefront.Connector.Diagnostics.Trace;
 using log4net;
 
 namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
@@ -143,14 +142,47 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
                     1));
         }
 
+        /// <summary>
+        /// The existing product is found under the key the chunk loaded it by, its ExternalId;
+        /// each variation's item under its resolved code. What is not found is created.
+        /// </summary>
+        private TransformedItem<TProductDto, ProductWithItems<TProduct, TItem>> TransformProduct(
+            TProductDto product,
+            IDictionary<string, Entity> existingProducts,
+            IDictionary<string, Entity> existingItems)
+        {
+            var productCode = _productCodeResolver.ResolveCode(product.RecordId);
+            var productEntity = existingProducts.GetValueOrDefault(product.ExternalId) ?? CreateProductEntity(productCode);
+            var mappedProduct = _entityMapper.Map<TProduct>(productEntity, _currentLanguage);
+
+            _log.Info(_logMessageBuilder.Transform(mappedProduct, productCode));
+
+            var items = new List<TItem>();
+            foreach (var variation in product.Variations)
+            {
+                var variationCode = _variationCodeResolver.ResolveCode(variation.RecordId);
+                var itemEntity = existingItems.GetValueOrDefault(variationCode) ?? CreateItemEntity(variationCode);
+                var mappedItem = _entityMapper.Map<TItem>(itemEntity, _currentLanguage);
+
+                _log.Info(_logMessageBuilder.Transform(mappedItem, variationCode));
+                items.Add(mappedItem);
+            }
+
+            return TransformedItem.Create(product, new ProductWithItems<TProduct, TItem>(mappedProduct, items));
+        }
+
         private Entity CreateProductEntity(string code)
         {
-            return Entity.CreateEntity(_pmcConfiguration.ProductEntityType);
+            var entity = Entity.CreateEntity(_pmcConfiguration.ProductEntityType);
+            entity.GetField(_productUniqueFieldName).Data = code;
+            return entity;
         }
 
         private Entity CreateItemEntity(string code)
         {
-            return Entity.CreateEntity(_pmcConfiguration.ItemEntityType);
+            var entity = Entity.CreateEntity(_pmcConfiguration.ItemEntityType);
+            entity.GetField(_itemUniqueFieldName).Data = code;
+            return entity;
         }
     }
 }
