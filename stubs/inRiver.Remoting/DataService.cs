@@ -165,6 +165,7 @@ namespace inRiver.Remoting
             {
                 copy.OutboundLinks = _store.Links.Values
                     .Where(link => link.SourceId == entity.Id)
+                    .OrderBy(link => link.Id)
                     .Select(link => new Link
                     {
                         Id = link.Id,
