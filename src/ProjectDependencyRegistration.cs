@@ -2,8 +2,8 @@
  * Registers this import's services with StructureMap: a singleton log message builder in the
  * global container, and in the module container the configuration manager, a remote connection
  * built from the outbound settings, and the default mapper, writer, change resolver, list value
- * manager, model configuration and loader, and the logging adapter as the extension log. Both methods are virtual, so a project can override or
- * extend the registrations.
+ * manager, model configuration and loader, and the logging adapter as the extension log. Both
+ * methods are virtual, so a project can override or extend the registrations.
  */
 using System;
 using Prinerio.Storefront.Connector.Bootstrapper;

@@ -112,11 +112,6 @@ namespace inRiver.Remoting
             {
                 foreach (var link in links)
                 {
-                    if (_store.LinkTypes.All(linkType => linkType.Id != link.LinkType?.Id))
-                    {
-                        throw new ArgumentException($"Link type '{link.LinkType?.Id}' is not in the model");
-                    }
-
                     var stored = new StoredLink
                     {
                         Id = _store.NextId(),

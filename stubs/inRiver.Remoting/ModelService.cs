@@ -2,7 +2,6 @@
  * Stand-in for the PMC remote API (see README.md): the model service of the in-memory server, with
  * the model's types and the values of its lists (CVLs), which it keeps as copies.
  */
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using inRiver.Remoting.Objects;
@@ -48,11 +47,6 @@ namespace inRiver.Remoting
         {
             lock (_store)
             {
-                if (GetCVL(value.CVLId) == null)
-                {
-                    throw new ArgumentException($"CVL '{value.CVLId}' is not in the model");
-                }
-
                 var stored = value.Clone();
                 stored.Id = _store.CvlValues.Count + 1;
                 _store.CvlValues.Add(stored);
@@ -64,13 +58,7 @@ namespace inRiver.Remoting
         {
             lock (_store)
             {
-                var index = _store.CvlValues.FindIndex(stored => stored.Id == value.Id);
-                if (index < 0)
-                {
-                    throw new ArgumentException($"CVL value {value.Id} not found");
-                }
-
-                _store.CvlValues[index] = value.Clone();
+                _store.CvlValues[_store.CvlValues.FindIndex(stored => stored.Id == value.Id)] = value.Clone();
                 return value.Clone();
             }
         }
