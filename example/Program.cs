@@ -198,7 +198,7 @@ namespace Example
                 yield return Describe(manager, entity);
                 foreach (var link in entity.OutboundLinks)
                 {
-                    var ids = new List<int> { link.Target.Id }.Concat(link.LinkEntity == null ? new int[0] : new[] { link.LinkEntity.Id }).ToList();
+                    var ids = link.LinkEntity == null ? new List<int> { link.Target.Id } : new List<int> { link.Target.Id, link.LinkEntity.Id };
                     yield return $"  {link.LinkType.Id} {link.Id} -> " + string.Join(" via ", manager.DataService.GetEntities(ids, LoadLevel.DataOnly).Select(x => Describe(manager, x)));
                 }
             }
