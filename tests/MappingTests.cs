@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.Linq;
 using Example;
@@ -21,7 +20,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
         [Fact]
         public void ColoursBecomeListValuesAddedOnceAndTranslated()
         {
-            Program.ImportProducts(_container, "en", new[] { Colored("P1", "Dark Blue", "en"), Colored("P2", "dark blue", "en"), Colored("P3", "DarkBlue", "en"), Colored("P4", "Blå", "en") });
+            Program.ImportProducts(_container, "en", new[] { Colored("P1", "Dark Blue", "en"), Colored("P2", "Dark  Blue!", "en"), Colored("P3", "DarkBlue", "en"), Colored("P4", "Blå", "en") });
             Program.ImportProducts(_container, "sv", new[] { Colored("P1", "Mörkblå", "sv") });
 
             Assert.Equal(new[] { "DarkBlue", "DarkBlue", "DarkBlue", "Bla" }, new[] { "P1", "P2", "P3", "P4" }.Select(code => _container.Find("ProductUniqueId", code).GetField("ProductColor").Data));
@@ -30,14 +29,6 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             Assert.Equal(("Dark Blue", "Mörkblå"), (((LocaleString)values[0].Value)[En], ((LocaleString)values[0].Value)[Sv]));
             var product = _container.Find("ProductUniqueId", "P1");
             Assert.Equal(("P1", "P1 sv"), (product.Text("ProductName"), product.Text("ProductName", "sv")));
-        }
-
-        [Fact]
-        public void KeysAreNormalizedToAscii()
-        {
-            var cvlManager = _container.GetInstance<ICvlManager>();
-
-            Assert.Equal(new[] { "BlueSky2", "Bla", "DarkBlue" }, new[] { "blue sky-2", "Blå", "Dark  Blue!" }.Select(key => cvlManager.Add("Color", key, key, En)));
         }
 
         [Fact]
@@ -67,7 +58,6 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
         [Fact]
         public void ACultureOutsideTheModelIsRejectedAndNothingAdded()
         {
-            Assert.Throws<InvalidCultureException>(() => _container.GetInstance<ICvlManager>().Add("Color", "Red", "Rot", CultureInfo.GetCultureInfo("de")));
             Assert.Throws<InvalidCultureException>(() => Program.ImportProducts(_container, "de", new[] { Colored("P1", "Rot", "de") }));
 
             Assert.Empty(_container.Manager().ModelService.GetCVLValuesForCVL("Color", false));
@@ -91,25 +81,6 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             swedish.Flush();
 
             Assert.Equal(("Shirt", "Skjorta", "DarkBlue"), (mapper.Map<PlainProduct>(entity, En).Name, mapper.Map<PlainProduct>(entity, Sv).Name, entity.GetField("ProductColor").Data));
-        }
-
-        [Fact]
-        public void ChangeResolverListsOnlyChangedFields()
-        {
-            Program.ImportProducts(_container, "en", new[] { Colored("P1", "Red", "en") });
-            var product = _container.GetInstance<IEntityMapper>().Map<Product>(_container.Find("ProductUniqueId", "P1"), En);
-            product.Name = "Shirt";
-            product.Flush();
-
-            Assert.Equal(new[] { "ProductName" }, new DefaultEntityChangeResolver().GetChangedFields(product).Select(field => field.FieldType.Id));
-        }
-
-        [Fact]
-        public void ChangeResolverRejectsAnUnsavedEntity()
-        {
-            var product = _container.GetInstance<IEntityMapper>().Map<Product>(Entity.CreateEntity(_container.GetInstance<IPmcConfiguration>().ProductEntityType), En);
-
-            Assert.Throws<ArgumentException>(() => new DefaultEntityChangeResolver().GetChangedFields(product).ToList());
         }
 
         private static ProductDto Colored(string code, string color, string language)

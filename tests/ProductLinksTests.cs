@@ -36,7 +36,8 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             var configuration = container.GetInstance<IPmcConfiguration>();
             var dataService = container.Manager().DataService;
             var resource = dataService.AddEntity(Entity.CreateEntity(configuration.ResourceEntityType));
-            dataService.AddLinks(new[] { new Link { LinkType = configuration.ProductResourceLinkType, Source = container.Find("ProductUniqueId", "P1"), Target = resource } }.ToList());
+            var unwanted = dataService.AddEntity(Entity.CreateEntity(configuration.ResourceEntityType));
+            dataService.AddLinks(new[] { resource, unwanted }.Select(target => new Link { LinkType = configuration.ProductResourceLinkType, Source = container.Find("ProductUniqueId", "P1"), Target = target }).ToList());
 
             var entitiesAndLinks = new EntitiesAndLinks { OwnedLinkTypeIds = { "ProductItem" } };
             var product = entitiesAndLinks.AddEntity(Map<Product>(container, container.Find("ProductUniqueId", "P1")));
@@ -46,7 +47,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             Write(container, entitiesAndLinks);
 
             var links = container.Find("ProductUniqueId", "P1").OutboundLinks;
-            Assert.Equal(new[] { ("ProductResource", resource.Id), ("ProductItem", item.GetEntity().Id) }, links.Select(link => (link.LinkType.Id, link.Target.Id)));
+            Assert.Equal(new[] { ("ProductResource", resource.Id), ("ProductResource", unwanted.Id), ("ProductItem", item.GetEntity().Id) }, links.Select(link => (link.LinkType.Id, link.Target.Id)));
         }
 
         [Fact]

@@ -20,20 +20,16 @@ namespace inRiver.Remoting
         }
 
         /// <summary>
-        /// Entities with a field that equals the value of any (Join.Or) or every (Join.And)
-        /// criterion; a query without criteria finds nothing.
+        /// Entities with a field that equals the value of any criterion (Join.Or); a query without
+        /// criteria finds nothing.
         /// </summary>
         public List<Entity> Search(Query.Query query, LoadLevel loadLevel)
         {
             lock (_store)
             {
-                Func<Query.Criteria, Entity, bool> matches = (criteria, entity) =>
-                    entity.GetField(criteria.FieldTypeId) is Field field && Equals(field.Data?.ToString(), criteria.Value?.ToString());
-
                 return _store.Entities.Values
-                    .Where(entity => query.Criteria.Any() && (query.Join == Query.Join.Or
-                        ? query.Criteria.Any(criteria => matches(criteria, entity))
-                        : query.Criteria.All(criteria => matches(criteria, entity))))
+                    .Where(entity => query.Criteria.Any(criteria =>
+                        entity.GetField(criteria.FieldTypeId) is Field field && Equals(field.Data?.ToString(), criteria.Value?.ToString())))
                     .Select(entity => Read(entity, loadLevel))
                     .ToList();
             }

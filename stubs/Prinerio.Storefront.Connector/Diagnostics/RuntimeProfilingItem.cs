@@ -1,6 +1,6 @@
 /*
  * Stand-in for the storefront connector framework (see README.md): runs the calls of a pipeline
- * step and counts the steps done.
+ * step.
  */
 using System;
 
@@ -17,8 +17,6 @@ namespace Prinerio.Storefront.Connector.Diagnostics
 
     public class RuntimeProfilingItem : IRuntimeProfilingItem
     {
-        public int Steps { get; private set; }
-
         public T Monitor<T>(Func<T> func)
         {
             return func();
@@ -26,15 +24,12 @@ namespace Prinerio.Storefront.Connector.Diagnostics
 
         public T MonitorStep<T>(Func<T> func, int steps = 1)
         {
-            var result = func();
-            Steps += steps;
-            return result;
+            return func();
         }
 
         public void MonitorStep(Action action, int steps = 1)
         {
             action();
-            Steps += steps;
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the PMC remote API (see README.md): a search on field values, its criteria joined
- * by And or Or.
+ * by Or.
  */
 using System.Collections.Generic;
 
@@ -29,7 +29,6 @@ namespace inRiver.Remoting.Query
 
     public enum Join
     {
-        And,
         Or
     }
 }
