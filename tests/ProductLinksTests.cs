@@ -37,7 +37,8 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             var dataService = container.Manager().DataService;
             var resource = dataService.AddEntity(Entity.CreateEntity(configuration.ResourceEntityType));
             var unwanted = dataService.AddEntity(Entity.CreateEntity(configuration.ResourceEntityType));
-            dataService.AddLinks(new[] { resource, unwanted }.Select(target => new Link { LinkType = configuration.ProductResourceLinkType, Source = container.Find("ProductUniqueId", "P1"), Target = target }).ToList());
+            var source = container.Find("ProductUniqueId", "P1");
+            dataService.AddLinks(new[] { resource, unwanted }.Select(target => new Link { LinkType = configuration.ProductResourceLinkType, Source = source, Target = target }).ToList());
 
             var entitiesAndLinks = new EntitiesAndLinks { OwnedLinkTypeIds = { "ProductItem" } };
             var product = entitiesAndLinks.AddEntity(Map<Product>(container, container.Find("ProductUniqueId", "P1")));

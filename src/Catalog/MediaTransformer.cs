@@ -155,7 +155,8 @@ where TResource : BaseResource, new()
 			var mediaToUpdate = new List<ResourceAndFile<TResource>>();
 			foreach (var mediaDto in entryMediaDto.Media)
 			{
-				var linkedResource = linkedResources.FirstOrDefault(x => x.Resource.Filename == Path.GetFileName(mediaDto.Url))?.Resource;
+				var fileName = Path.GetFileName(mediaDto.Url);
+				var linkedResource = linkedResources.FirstOrDefault(x => x.Resource.Filename == fileName)?.Resource;
 				var resourceAndFile = TryTransformResource(mediaDto, linkedResource);
 				if (resourceAndFile == null)
 				{
