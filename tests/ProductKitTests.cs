@@ -33,6 +33,11 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             Assert.Equal(first[0].Id, moved[0].Id);
             Assert.DoesNotContain(moved, link => link.Id == first[1].Id || link.LinkEntity.Id == first[1].LinkEntity.Id);
             Assert.Equal(new[] { ("ProductKitProduct", "P1", "Top"), ("ProductKitItem", "P1-M", "Other") }, Links(container));
+
+            ImportKit(container, (null, "P1"));
+            var unnamed = container.Find("ProductKitUniqueId", "K1").OutboundLinks;
+            ImportKit(container, (null, "P1"));
+            Assert.Equal(unnamed.Select(link => link.Id), container.Find("ProductKitUniqueId", "K1").OutboundLinks.Select(link => link.Id));
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
         }
 
         [Fact]
-        public void WriterPrunesOnlyOwnedLinkTypesAndAddsNoLinkToALinkedTarget()
+        public void WriterPrunesOnlyOwnedLinkTypesAndMatchesLinksByTypeAndTarget()
         {
             var container = Pmc.NewContainer();
             Program.ImportProductLinks(container, "en", new[] { Pmc.Product("P1", "Shirt", "P1-S") });
@@ -43,12 +43,15 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Tests
             var entitiesAndLinks = new EntitiesAndLinks { OwnedLinkTypeIds = { "ProductItem" } };
             var product = entitiesAndLinks.AddEntity(Map<Product>(container, container.Find("ProductUniqueId", "P1")));
             var item = entitiesAndLinks.AddEntity(Map<Item>(container, Entity.CreateEntity(configuration.ItemEntityType)));
+            var linkedItem = container.Find("ItemUniqueId", "P1-S");
             entitiesAndLinks.AddLink(product, item, "ProductItem");
             entitiesAndLinks.AddLink(product, Map<BaseResource>(container, resource), "ProductItem");
+            entitiesAndLinks.AddLink(product, Map<BaseResource>(container, resource), "ProductResource");
+            entitiesAndLinks.AddLink(product, Map<Item>(container, linkedItem), "ProductResource");
             Write(container, entitiesAndLinks);
 
             var links = container.Find("ProductUniqueId", "P1").OutboundLinks;
-            Assert.Equal(new[] { ("ProductResource", resource.Id), ("ProductResource", unwanted.Id), ("ProductItem", item.GetEntity().Id) }, links.Select(link => (link.LinkType.Id, link.Target.Id)));
+            Assert.Equal(new[] { ("ProductResource", resource.Id), ("ProductResource", unwanted.Id), ("ProductItem", item.GetEntity().Id), ("ProductItem", resource.Id), ("ProductResource", linkedItem.Id) }, links.Select(link => (link.LinkType.Id, link.Target.Id)));
         }
 
         [Fact]

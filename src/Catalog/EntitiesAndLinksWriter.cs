@@ -1,8 +1,8 @@
 /*
  * Writes each imported unit to inRiver, saving all entities first so new ones have ids, then
  * handling links per source entity. For each source, existing outbound links of owned types whose
- * target is no longer wanted are deleted, and wanted links whose target is not yet linked are
- * added. Work happens lazily as the output is enumerated.
+ * target is no longer wanted with that link type are deleted, and wanted links whose target is not
+ * yet linked with that link type are added. Work happens lazily as the output is enumerated.
  */
 using System;
 using System.Collections.Generic;
@@ -70,7 +70,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
                     .Where(x => entitiesAndLinks.OwnedLinkTypeIds.Contains(x.LinkType.Id))
                     .Where(x =>
                         group.Links.All(y =>
-                            y.Target.GetEntity().Id != x.Target.Id))
+                            y.Target.GetEntity().Id != x.Target.Id || y.LinkTypeId != x.LinkType.Id))
                     .ToArray();
 
                 foreach (var link in linksToDelete)
@@ -80,12 +80,12 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 
                 _inRiverManager.DataService.DeleteLinks(linksToDelete.Select(x => x.Id).ToList());
 
-                // A wanted link is skipped when any outbound link in the entity's list, of any
-                // type, already points at the same target id.
+                // A wanted link is skipped when an outbound link in the entity's list of the same
+                // type already points at the same target id.
                 var newLinks = group.Links
                     .Where(x =>
                         group.Source.GetEntity().OutboundLinks.All(y =>
-                            y.Target.Id != x.Target.GetEntity().Id))
+                            y.Target.Id != x.Target.GetEntity().Id || y.LinkType.Id != x.LinkTypeId))
                     .Select(x => new Link
                     {
                         LinkType = GetLinkType(x.LinkTypeId),

@@ -210,7 +210,7 @@ public partial class ProductKitTransformer<TProductKitDto, TProductKit> : ITrans
             // entity 42 in group "A" is reused for record 42 in group "A", but record 42 in group
             // "B" gets a new link and the old one is not added to the kit's links.
             var link = existingLinks.FirstOrDefault(originalLink => originalLink.Target.Id == entity.Id
-                                                                    && GetGroupName(originalLink.LinkEntity).Equals(groupName));
+                                                                    && string.Equals(GetGroupName(originalLink.LinkEntity), groupName));
 
             if (link == null)
             {
