@@ -52,16 +52,16 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
         {
             // Groups wanted links by their source wrapper. A source with no wanted links forms no
             // group, so its existing links are left alone.
-            var outboundLinks = entitiesAndLinks.Links
+            var linksBySource = entitiesAndLinks.Links
                 .GroupBy(
                     link => link.Source,
-                    (s, t) => new
+                    (source, links) => new
                     {
-                        Source = s,
-                        Links = t.ToArray()
+                        Source = source,
+                        Links = links.ToArray()
                     });
 
-            foreach (var group in outboundLinks)
+            foreach (var group in linksBySource)
             {
                 // Only owned link types are pruned. Example: with existing owned links to targets
                 // 5 and 7 and wanted targets 7 and 9, the link to 5 is deleted and one to 9 is

@@ -70,7 +70,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 
                     // Read before the delete so the log message can still name the product. The as
                     // cast gives null when the field data is not a string.
-                    var productUniqueField = product.GetEntity().GetField(productUniqueFieldName).Data as string;
+                    var productUniqueId = product.GetEntity().GetField(productUniqueFieldName).Data as string;
 
                     try
                     {
@@ -78,11 +78,11 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
                         // attempted and later records are never processed.
                         _inRiverManager.DataService.DeleteEntity(product.GetEntity().Id);
 
-                        _log.Info(_logMessageBuilder.Delete(product, productUniqueField));
+                        _log.Info(_logMessageBuilder.Delete(product, productUniqueId));
                     }
                     catch (Exception e)
                     {
-                        _log.Error(_logMessageBuilder.DeleteFailed(product, productUniqueField), e);
+                        _log.Error(_logMessageBuilder.DeleteFailed(product, productUniqueId), e);
                         throw;
                     }
 
@@ -90,16 +90,16 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
                     {
                         // Items are deleted one by one in the order given. A failure stops the
                         // remaining items and all later records.
-                        var itemUniqueField = item.GetEntity().GetField(itemUniqueFieldName).Data as string;
+                        var itemUniqueId = item.GetEntity().GetField(itemUniqueFieldName).Data as string;
                         try
                         {
                             _inRiverManager.DataService.DeleteEntity(item.GetEntity().Id);
 
-                            _log.Info(_logMessageBuilder.Delete(item, itemUniqueField));
+                            _log.Info(_logMessageBuilder.Delete(item, itemUniqueId));
                         }
                         catch (Exception e)
                         {
-                            _log.Error(_logMessageBuilder.DeleteFailed(item, itemUniqueField), e);
+                            _log.Error(_logMessageBuilder.DeleteFailed(item, itemUniqueId), e);
                             throw;
                         }
                     }

@@ -161,8 +161,8 @@ public partial class ProductKitTransformer<TProductKitDto, TProductKit> : ITrans
         /// </summary>
         private void IncreaseLoadLevel(IReadOnlyCollection<Link> links)
         {
-            var linksIds = links.Select(link => link.LinkEntity.Id);
-            var entities = _entityLoader.LoadEntities(linksIds, LoadLevel.DataOnly);
+            var linkEntityIds = links.Select(link => link.LinkEntity.Id);
+            var entities = _entityLoader.LoadEntities(linkEntityIds, LoadLevel.DataOnly);
 
             foreach (var link in links)
             {
@@ -194,7 +194,7 @@ public partial class ProductKitTransformer<TProductKitDto, TProductKit> : ITrans
         /// code found in both resolves to the product. When neither holds it the exception
         /// propagates out of this kit's transformation.
         /// </summary>
-        private Link GetOrCreateLink(Entity prouductKit, string groupName, IReadOnlyCollection<Link> existingLinks, IDictionary<string, Entity> existingProducts,
+        private Link GetOrCreateLink(Entity productKit, string groupName, IReadOnlyCollection<Link> existingLinks, IDictionary<string, Entity> existingProducts,
             IDictionary<string, Entity> existingItems, string recordId)
         {
             var entity = existingProducts.GetValueOrDefault(_productCodeResolver.ResolveCode(recordId))
@@ -219,7 +219,7 @@ public partial class ProductKitTransformer<TProductKitDto, TProductKit> : ITrans
                 link = new Link
                 {
                     LinkType = GetLinkType(entity.EntityType),
-                    Source = prouductKit,
+                    Source = productKit,
                     Target = entity,
                     LinkEntity = CreateLinkEntity(groupName)
                 };

@@ -41,14 +41,14 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
             {
                 profilingItem.MonitorStep(() =>
                 {
-                    WriteResource(transformedItem);
+                    WriteProduct(transformedItem);
                 }, 1);
 
                 yield return transformedItem;
             }
         }
 
-        private void WriteResource(TransformedItem<TProductDto, ProductWithItems<TProduct, TItem>> transformedItem)
+        private void WriteProduct(TransformedItem<TProductDto, ProductWithItems<TProduct, TItem>> transformedItem)
         {
             // Existing links from product to items, before the save
             var existingLinks = transformedItem.Target.Product.GetEntity().OutboundLinks
