@@ -110,14 +110,12 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 
 		protected virtual Link CreateLink(Entity entity, Entity resource)
 		{
-			var link = new Link
+			return new Link
 			{
 				LinkType = EntityToResourceLinkType,
 				Source = entity,
 				Target = resource
 			};
-
-			return link;
 		}
 
 		protected virtual Entity UploadResourceAndFile(ResourceAndFile<TResource> resourceAndFile)
@@ -128,8 +126,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 			if (resourceAndFile.MediaFile != null)
 			{
 				existingFileId = resourceAndFile.Resource.FileId;
-				var fileId = UploadFile(resourceAndFile.MediaFile);
-				resourceAndFile.Resource.FileId = fileId;
+				resourceAndFile.Resource.FileId = UploadFile(resourceAndFile.MediaFile);
 			}
 
 			var entity = _entityWriter.AddOrUpdate(resourceAndFile.Resource);
@@ -152,8 +149,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 				// GetStream must return a MemoryStream or this cast throws; the using block
 				// disposes the media file either way.
 				var memoryStream = (MemoryStream)mediaFile.GetStream();
-				var fileId = _inRiverManager.UtilityService.AddFile(mediaFile.FilenameWithExtension, memoryStream.ToArray());
-				return fileId;
+				return _inRiverManager.UtilityService.AddFile(mediaFile.FilenameWithExtension, memoryStream.ToArray());
 			}
 		}
 	}

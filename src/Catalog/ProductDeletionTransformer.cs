@@ -100,7 +100,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
                 chunk
                     .Select(x => _productCodeResolver.ResolveCode(x.RecordId)),
                 _productUniqueFieldName,
-                inRiver.Remoting.Objects.LoadLevel.DataAndLinks));
+                LoadLevel.DataAndLinks));
 
             // Only links of the configured product-item type are followed, and their target ids
             // are the products' items. This query is lazy and runs once, through ToList inside the
@@ -115,7 +115,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
             // loaded.
             var existingItems = _profilingItem.Monitor(() => _entityLoader.LoadEntities(
                 itemIds.ToList(),
-                inRiver.Remoting.Objects.LoadLevel.DataOnly));
+                LoadLevel.DataOnly));
 
             // Each record is transformed in its own profiling step. A null result drops that
             // record from the sequence handed on.
@@ -154,7 +154,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
         /// Applies the same test as the filter in TransformChunk: true when the link is of the
         /// configured product-item type.
         /// </summary>
-        private bool FindRequestedLinks(inRiver.Remoting.Objects.Link link)
+        private bool FindRequestedLinks(Link link)
         {
             return link.LinkType.Id.Equals(_pmcConfiguration.ProductItemLinkType.Id);
         }

@@ -90,7 +90,7 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
                             Source = transformedItem.Target.Product.GetEntity(),
                             Target = item,
                             LinkEntity = _pmcConfiguration.ProductItemLinkEntityType != null 
-                                ? _entityWriter.AddOrUpdate(Entity.CreateEntity(_pmcConfiguration.ProductItemLinkEntityType)) as Entity 
+                                ? _entityWriter.AddOrUpdate(Entity.CreateEntity(_pmcConfiguration.ProductItemLinkEntityType))
                                 : null
                         });
                 }

@@ -48,13 +48,11 @@ namespace Prinerio.Storefront.Connector.InriverPmc.Import.Mapping
                 sourceValue = field.Data as string ?? valueString;
             }
 
-            var newValue = cvlManager.Add(
+            field.Data = cvlManager.Add(
                 field.FieldType.CVLId,
                 sourceValue,
                 valueString,
                 cultureInfo);
-
-            field.Data = newValue;
         }
 
         public override object Map(IContainer container, Field field, CultureInfo cultureInfo)
