@@ -26,7 +26,7 @@ using log4net;
 
 namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 {
-	public abstract partial class MediaTransformer<TEntryMediaDto, TEntity, TResource> : ITransformer<TEntryMediaDto, ResourceEntryToSave<TEntity,TResource>>
+	public abstract class MediaTransformer<TEntryMediaDto, TEntity, TResource> : ITransformer<TEntryMediaDto, ResourceEntryToSave<TEntity,TResource>>
 where TEntryMediaDto : IEntryMediaDto
 where TEntity : BaseEntity, new()
 where TResource : BaseResource, new()

@@ -24,7 +24,7 @@ using log4net;
 
 namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 {
-    public partial class ProductDeletionTransformer<TProductDeletionDto, TProduct, TItem> : ITransformer<TProductDeletionDto, ProductWithItems<TProduct, TItem>>
+    public class ProductDeletionTransformer<TProductDeletionDto, TProduct, TItem> : ITransformer<TProductDeletionDto, ProductWithItems<TProduct, TItem>>
         where TProductDeletionDto : IProductDeletionDto
         where TProduct : BaseEntity, new()
         where TItem : BaseEntity, new()

@@ -24,7 +24,7 @@ using Prinerio.Storefront.Connector.Common.Catalog;
 
 namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 {
-public partial class ProductKitTransformer<TProductKitDto, TProductKit> : ITransformer<TProductKitDto, TProductKit>
+public class ProductKitTransformer<TProductKitDto, TProductKit> : ITransformer<TProductKitDto, TProductKit>
     where TProductKitDto : IProductKitDto
     where TProductKit : BaseProductKitEntity, new()
     {

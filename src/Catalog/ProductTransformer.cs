@@ -24,7 +24,7 @@ using log4net;
 
 namespace Prinerio.Storefront.Connector.InriverPmc.Import.Catalog
 {
-    public partial class ProductTransformer<TProductDto, TProduct, TItem> : 
+    public class ProductTransformer<TProductDto, TProduct, TItem> : 
         ITransformer<TProductDto, ProductWithItems<TProduct, TItem>>
         where TProductDto : IProductDto
         where TProduct : BaseEntity, new()
